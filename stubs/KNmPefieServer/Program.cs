@@ -36,25 +36,22 @@ namespace KNmPefieServer
             return filas;
         }
 
-        static string Clave(string fila)
-        {
-            return fila.Split(';')[0];
-        }
-
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             Registrar("AS_ApplyUpdates " + ProviderName);
             ErrorCount = 0;
             lock (proveedores)
             {
-                if (!proveedores.ContainsKey(ProviderName))
-                    proveedores[ProviderName] = new SortedDictionary<string, string>(StringComparer.Ordinal);
+                SortedDictionary<string, string> filas;
+                if (!proveedores.TryGetValue(ProviderName, out filas))
+                    proveedores[ProviderName] = filas = new SortedDictionary<string, string>(StringComparer.Ordinal);
                 foreach (string fila in ((string)Delta).Split('\n'))
                 {
-                    if (Clave(fila) == "")
+                    string clave = fila.Split(';')[0];
+                    if (clave == "")
                         ErrorCount++;
                     else
-                        proveedores[ProviderName][Clave(fila)] = fila;
+                        filas[clave] = fila;
                 }
             }
             return null;
