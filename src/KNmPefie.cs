@@ -57,7 +57,9 @@ namespace KNmPefieBD
 
         /// <summary>
         /// Provider calls forwarded from the COM client. Service faults become COMExceptions, and
-        /// communication failures and timeouts trigger one reconnect, re-login and retry.
+        /// communication failures and timeouts trigger one reconnect, re-login and retry. A timeout
+        /// in AS_ApplyUpdates reconnects but is reported without a retry, because the server may
+        /// already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -82,11 +84,10 @@ namespace KNmPefieBD
                 obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (obj != null) ? obj : DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
                 InicializaServer();
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj != null) ? obj : DBNull.Value;
+                throw new COMException(err.GetType().FullName + Message);
             }
             catch (Exception err)
             {
@@ -524,7 +525,7 @@ namespace KNmPefieBD
             }
             catch (CommunicationException)
             {
-                // Only these two handlers reconnect and retry among the non-provider calls. The
+                // Among the non-provider calls only this handler retries after the reconnect. The
                 // cast is repeated because the try-block locals are out of scope here.
                 InicializaServer();
                 object[] data_in = (object[])pDataIN;
@@ -534,15 +535,11 @@ namespace KNmPefieBD
                 pDataOUT = data_out;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
+                // The server may still complete the statement, so it is not sent again.
                 InicializaServer();
-                object[] data_in = (object[])pDataIN;
-                object[] data_out;
-
-                int res = com.EjecutarSQL(data_in, out data_out, out pStError);
-                pDataOUT = data_out;
-                return res;
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {

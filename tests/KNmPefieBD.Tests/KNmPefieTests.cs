@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmPefieServer;
 using Xunit;
 
@@ -182,16 +185,60 @@ namespace KNmPefieBD.Tests
                 Assert.Equal("Proveedor desconocido: NoExiste", Assert.Throws<COMException>(llamada).Message);
         }
 
+        // Stands for a slow server: the stand-in writes each call's name before doing it, and this
+        // writer holds up the first line it gets for one second.
+        class ServidorLento : StringWriter
+        {
+            int retenidas = 1;
+
+            public override void WriteLine(string value)
+            {
+                if (Interlocked.Exchange(ref retenidas, 0) == 1)
+                    Thread.Sleep(1000);
+                base.WriteLine(value);
+            }
+        }
+
         [Fact]
         public void ConexionPerdida_ReconectaEIngresaDeNuevo()
         {
             Ingresar();
             ReiniciarServidor();
+            // Under Mono a lost connection shows as a timeout: the call reconnects and reports it.
+            Assert.Throws<COMException>(() => kactus.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             Assert.Equal(0, kactus.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             ReiniciarServidor();
+            Assert.Throws<COMException>(() => Actualizar("Turnos", "T1;Noche"));
             Assert.Equal(DBNull.Value, Actualizar("Turnos", "T1;Noche"));
             ReiniciarServidor();
             Assert.Equal("T1;Noche", Leer("Turnos", "T"));
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoReenviaLaSentenciaNiLaActualizacion()
+        {
+            Ingresar();
+            TextWriter consola = Console.Out;
+            FieldInfo canal = typeof(KNmPefie).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action[] llamadas =
+            {
+                () => kactus.EjecutarSQL(new object[] { "INSERT 1" }, out salida, out error),
+                () => Actualizar("Turnos", "T2;Dia"),
+            };
+            try
+            {
+                foreach (Action llamada in llamadas)
+                {
+                    // The client waits 300 ms, so the call times out after the server has taken it.
+                    Console.SetOut(new ServidorLento());
+                    ((IContextChannel)canal.GetValue(kactus)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+                    Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(llamada).Message);
+                }
+            }
+            finally
+            {
+                Console.SetOut(consola);
+            }
         }
 
         [Fact]
