@@ -10,7 +10,7 @@ namespace KNmPefieBD
     [ComVisible(true), Guid("69F04439-078F-4C20-9DD0-AA0461DC599E")]
     public interface IKNmPefie
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         /// <summary>
         /// Returns 0 with error text when the service cannot be reached.

@@ -25,7 +25,7 @@ namespace KNmPefieBD
         /// Login input and output kept for the automatic re-login in InicializaServer.
         /// </summary>
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_servidor, g_servicio;
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver values and logs in again with the data
@@ -35,20 +35,20 @@ namespace KNmPefieBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
         // ACTUALIZAR CONNECTION STRING AL MOMENTO DE EJECUTAR...
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
             // Kept so InicializaServer can rebuild the same endpoint after a connection failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
             // Replaces the channel on every call. Every later operation uses the channel built
             // here, so this must run before any other method.
-            com = new KactusDiscovery.ServiceWrapper<IKNmPefieWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmPefieWCF>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
