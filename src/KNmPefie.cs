@@ -63,13 +63,13 @@ namespace KNmPefieBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj;
+            object resultado;
 
             try
             {
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // Null results go back to COM as DBNull.Value rather than a null variant.
-                return (obj != null) ? obj : DBNull.Value;
+                return (resultado != null) ? resultado : DBNull.Value;
             }
             catch (FaultException err)
             {
@@ -81,8 +81,8 @@ namespace KNmPefieBD
                 // not caught by the sibling handlers, so a second failure reaches the COM caller
                 // unwrapped.
                 InicializaServer();
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj != null) ? obj : DBNull.Value;
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (resultado != null) ? resultado : DBNull.Value;
             }
             catch (TimeoutException err)
             {
@@ -97,8 +97,8 @@ namespace KNmPefieBD
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            object obj;
-            object[] obj2;
+            object resultado;
+            object[] parametros;
 
             if (CommandText == null)
                 CommandText = "";
@@ -111,20 +111,20 @@ namespace KNmPefieBD
             // A scalar parameter is wrapped in a one-element array because the service contract
             // takes object[] by ref.
             if (Params is object[] && !(Params is DBNull))
-                obj2 = (object[])Params;
+                parametros = (object[])Params;
             else
             {
-                obj2 = new object[1];
-                obj2[0] = Params;
+                parametros = new object[1];
+                parametros[0] = Params;
             }
 
             try
             {
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // On every successful path Params is reset to "" for the caller. The values
-                // returned through obj2 are not copied back.
+                // returned through parametros are not copied back.
                 Params = "";
-                return obj;
+                return resultado;
             }
             catch (FaultException err)
             {
@@ -133,16 +133,16 @@ namespace KNmPefieBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return obj;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return obj;
+                return resultado;
             }
             catch (Exception err)
             {
@@ -155,24 +155,24 @@ namespace KNmPefieBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] obj;
+            object[] datos;
 
             // Any non-DBNull value must be an object[]. This cast runs outside the try, so a wrong
             // type reaches the caller as InvalidCastException rather than COMException.
             if (!(Data is DBNull))
-                obj = (object[])Data;
+                datos = (object[])Data;
 
             else
             {
                 // DBNull becomes a one-element array holding "", which is the same placeholder
                 // used in Generic.
-                obj = new object[1];
-                obj[0] = "";
+                datos = new object[1];
+                datos[0] = "";
             }
 
             try
             {
-                return com.AS_DataRequest(ProviderName, obj);
+                return com.AS_DataRequest(ProviderName, datos);
             }
             catch (FaultException err)
             {
@@ -181,7 +181,7 @@ namespace KNmPefieBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, obj);
+                return com.AS_DataRequest(ProviderName, datos);
             }
             catch (TimeoutException err)
             {
