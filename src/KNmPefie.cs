@@ -110,7 +110,7 @@ namespace KNmPefieBD
 
             // A scalar parameter is wrapped in a one-element array because the service contract
             // takes object[] by ref.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parametros = (object[])Params;
             else
             {
