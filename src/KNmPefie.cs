@@ -461,8 +461,7 @@ namespace KNmPefieBD
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int res = com.GenerarRMT(data_in);
-                return res;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException err)
             {
